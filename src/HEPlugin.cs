@@ -42,12 +42,14 @@ namespace HEPlugin
 			// Open map file here into a mapfile class variable
 			map = new Map();
 			map.Open(filename, true, true, false, false, false);
+			opened = true;
 
 		}
 		public void CloseMap()
 		{
 			// Close map here
 			map.Close();
+			opened = false;
 		}
 		public String[] TagType() { return pluginTagType; }
 		#endregion
