@@ -215,11 +215,11 @@ namespace HEPlugin
 
 			progressBar1.Maximum = eOff - vtOff;
 
-			// Each step of 12 bytes overwrites the float at +8 with tHeight.
-			for (long verts = vtOff; verts <= eOff; verts += 12) // the length of the vertices is in bytes
+			// Each 0x10-byte vertex gets tHeight in its float at +8.
+			for (long verts = vtOff; verts < eOff; verts += 0x10) // the length of the vertices is in bytes
 			{
 				WriteFloat(bw, verts + 8, tHeight);
-				progressBar1.Increment(12);
+				progressBar1.Increment(0x10);
 			}
 
 
@@ -276,14 +276,12 @@ namespace HEPlugin
 
 		private void applybtn_Click_1(object sender, EventArgs e)
 		{
-			// DoneYet is set before the work runs, so a failed attempt can't be repeated from this
-			// button.
 			if (!DoneYet)
 			{
-				DoneYet = true;
 				try
 				{
 					FlatMap();
+					DoneYet = true;
 					StatusLbl.Text = "All Done!";
 				}
 				catch { StatusLbl.Text = "Unknown Error!"; }
