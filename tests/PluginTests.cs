@@ -31,7 +31,7 @@ namespace HEPlugin.Tests
 			File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 
-		// Opens the map, clicks Apply To Map once a status given, and closes the map.
+		// Opens the map, clicks Apply To Map once for each status it expects, and closes the map.
 		void Click(HEPlugin plugin, params string[] statuses)
 		{
 			plugin.OpenMap(file);
