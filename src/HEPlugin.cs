@@ -173,7 +173,7 @@ namespace HEPlugin
 
 			// Walks the 16-byte index entries; only the FoundDeap-th entry whose tag matches sets
 			// Value, so 0 comes back when there are fewer matches.
-			for (long c3 = tags_start; c3 <= nof; c3 += 16) //  Find Map Tag Using A For Loop
+			for (long c3 = tags_start; c3 < nof; c3 += 16) //  Find Map Tag Using A For Loop
 			{
 				if (ReadLocString(br, c3) == Tag) 
 				{
