@@ -149,11 +149,10 @@ namespace HEPlugin
 		int BspMagic(BinaryReader br)
 		{
 			int index = FindTagOffset(br, "scnr", 1, 0, false);
-			int offsetoftag = ReadLoc(br, Convert.ToInt64(index) + 8);
+			int offsetoftag = ReadLoc(br, index + 8);
 			int scnr2 = offsetoftag - Convert.ToInt32(map.SecondaryMagic);
-			int bsp2 = ReadLoc(br, Convert.ToInt64(scnr2) + 532) - Convert.ToInt32(map.SecondaryMagic);
-			int LenPointer = ReadLoc(br, bsp2);
-			int UnknownPointer = ReadLoc(br, Convert.ToInt64(bsp2 + 8));
+			int bsp2 = ReadLoc(br, scnr2 + 532) - Convert.ToInt32(map.SecondaryMagic);
+			int UnknownPointer = ReadLoc(br, bsp2 + 8);
 			return UnknownPointer; //  Return UnknownPointer becasue we need this as a memmagic to get the offset for the newly found map tag
 
 		}
@@ -161,11 +160,11 @@ namespace HEPlugin
 		int FindTagOffset(BinaryReader br, string Tag, int FoundDeap, int AddOffset, bool IsOffset)
 		{
 			int ifiles_header = ReadLoc(br, 16);
-			int itags = ReadLoc(br, Convert.ToInt64(ifiles_header) + 4);
+			int itags = ReadLoc(br, ifiles_header + 4);
 			// Entries start after a 32-byte header and itags 12-byte records, e.g. header 0x1000
 			// with 5 itags gives 0x1000 + 32 + 60 = 0x105C.
 			int tags_start = ifiles_header + 32 + itags * 12;
-			int i3 = ReadLoc(br, Convert.ToInt64(ifiles_header) + 24); //  Index File Item coutn at header offset(24)
+			int i3 = ReadLoc(br, ifiles_header + 24); //  Index File Item coutn at header offset(24)
 			// Each item takes 16 bytes, so 3 items end at tags_start + 48.
 			int nof = tags_start + i3 * 16; //  end
 			int FoundCount = 0;
@@ -191,13 +190,12 @@ namespace HEPlugin
 		int BspOffset(BinaryReader br)
 		{
 			int index = FindTagOffset(br, "scnr", 1, 0, false);
-			int offsetoftag = ReadLoc(br, Convert.ToInt64(index) + 8);
+			int offsetoftag = ReadLoc(br, index + 8);
 			// Subtracting SecondaryMagic turns the pointer read from the tag into a position that
 			// can be sought in map.stream.
 			int scnr2 = offsetoftag - Convert.ToInt32(map.SecondaryMagic);
-			int bsp2 = ReadLoc(br, Convert.ToInt64(scnr2) + 532) - Convert.ToInt32(map.SecondaryMagic);
+			int bsp2 = ReadLoc(br, scnr2 + 532) - Convert.ToInt32(map.SecondaryMagic);
 			int LenPointer = ReadLoc(br, bsp2);
-			int UnknownPointer = ReadLoc(br, Convert.ToInt64(bsp2 + 8));
 			return LenPointer;
 
 		}
@@ -207,11 +205,11 @@ namespace HEPlugin
 			int off = BspOffset(br);
 			int magic = BspMagic(br);
 
-			int lmOff = (ReadLoc(br, Convert.ToInt64(off + 40)) - magic);
+			int lmOff = ReadLoc(br, off + 40) - magic;
 			// The vertex block is found relative to off after taking away the BSP magic; the count
 			// at 0x38 is scaled by 0x10 to get its end.
-			int vtOff = (ReadLoc(br, Convert.ToInt64(off + lmOff + 0x3C)) - magic) + off;
-			int eOff = vtOff + ReadLoc(br, Convert.ToInt64(off + lmOff + 0x38)) * 0x10;
+			int vtOff = ReadLoc(br, off + lmOff + 0x3C) - magic + off;
+			int eOff = vtOff + ReadLoc(br, off + lmOff + 0x38) * 0x10;
 
 			progressBar1.Maximum = eOff - vtOff;
 
