@@ -164,23 +164,23 @@ namespace HEPlugin
 			// Entries start after a 32-byte header and itags 12-byte records, e.g. header 0x1000
 			// with 5 itags gives 0x1000 + 32 + 60 = 0x105C.
 			int tags_start = ifiles_header + 32 + itags * 12;
-			int i3 = ReadLoc(br, ifiles_header + 24); //  Index File Item coutn at header offset(24)
+			int item_count = ReadLoc(br, ifiles_header + 24); //  Index File Item count at header offset(24)
 			// Each item takes 16 bytes, so 3 items end at tags_start + 48.
-			int nof = tags_start + i3 * 16; //  end
+			int tags_end = tags_start + item_count * 16;
 			int FoundCount = 0;
 			int Value = 0;
 
 			// Walks the 16-byte index entries; only the FoundDeap-th entry whose tag matches sets
 			// Value, so 0 comes back when there are fewer matches.
-			for (long c3 = tags_start; c3 < nof; c3 += 16) //  Find Map Tag Using A For Loop
+			for (long entry = tags_start; entry < tags_end; entry += 16) //  Find Map Tag Using A For Loop
 			{
-				if (ReadLocString(br, c3) == Tag) 
+				if (ReadLocString(br, entry) == Tag) 
 				{
 					FoundCount++;
 					if (FoundCount == FoundDeap) //  If you want to get to the 3rd map of that name say, instead of the 1st the loop would just then get to the third one
 						if (IsOffset) 
-							Value = ReadLoc(br, c3 + AddOffset); 
-						else Value = Convert.ToInt32((c3 + AddOffset));
+							Value = ReadLoc(br, entry + AddOffset); 
+						else Value = Convert.ToInt32(entry + AddOffset);
 				}
 			}
 			return Value;
