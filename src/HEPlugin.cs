@@ -238,7 +238,6 @@ namespace HEPlugin
 			char[] reverse = chars.ToCharArray();
 			Array.Reverse(reverse);
 			string str = new string(reverse);
-			reverse = null;
 			
 			return str;
 
